@@ -120,6 +120,13 @@ namespace FrogCourier
                     " menu=" + menu);
             }
 
+            // In the main menu every frog is cleared, and nothing is scanned or handled.
+            if (inMenu)
+            {
+                ClearAll();
+                return;
+            }
+
             if (Time.unscaledTime >= _nextScan)
             {
                 // FindObjectsByType is costly, so players are rescanned every 0.5 s rather than

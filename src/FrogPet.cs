@@ -819,9 +819,10 @@ internal sealed class FrogPet : MonoBehaviour
         transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.Euler(0f, _lookYaw, 0f), Time.deltaTime * 2.2f);
     }
 
-    private static float YawTo(Vector3 point)
+    private float YawTo(Vector3 point)
     {
-        var flat = point;
+        // The direction is measured from the frog's own position, as FacePoint does.
+        var flat = point - transform.position;
         flat.y = 0f;
         if (flat.sqrMagnitude < 0.0001f)
         {
