@@ -13,7 +13,6 @@ namespace FrogCourier.Example
     /// </summary>
     public sealed class ExampleLevel
     {
-        public GameObject Floor;
         public PlayerAvatar Player;
         public PlayerAvatar OtherPlayer;
         public Camera Camera;
@@ -29,10 +28,10 @@ namespace FrogCourier.Example
             SceneManager.LoadScene("Level");
             var level = new ExampleLevel();
 
-            level.Floor = GameObject.CreatePrimitive(PrimitiveType.Cube);
-            level.Floor.name = "Floor";
-            level.Floor.transform.position = new Vector3(0f, -0.5f, 0f);
-            level.Floor.transform.localScale = new Vector3(80f, 1f, 80f);
+            GameObject floor = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            floor.name = "Floor";
+            floor.transform.position = new Vector3(0f, -0.5f, 0f);
+            floor.transform.localScale = new Vector3(80f, 1f, 80f);
             NavMesh.AddWalkableArea(new Bounds(new Vector3(0f, -0.5f, 0f), new Vector3(80f, 1f, 80f)));
 
             level.RunManager = new GameObject("Run Manager").AddComponent<RunManager>();

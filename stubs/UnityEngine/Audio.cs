@@ -11,7 +11,7 @@ namespace UnityEngine
 
         public int samples { get; private set; }
 
-        public int channels { get; private set; }
+        internal int channels { get; private set; }
 
         public int frequency { get; private set; }
 

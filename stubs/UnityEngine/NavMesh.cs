@@ -7,17 +7,13 @@ namespace UnityEngine.AI
     public enum NavMeshPathStatus
     {
         PathComplete,
-        PathPartial,
         PathInvalid
     }
 
     public enum ObstacleAvoidanceType
     {
         NoObstacleAvoidance,
-        LowQualityObstacleAvoidance,
-        MedQualityObstacleAvoidance,
-        GoodQualityObstacleAvoidance,
-        HighQualityObstacleAvoidance
+        MedQualityObstacleAvoidance
     }
 
     public struct NavMeshHit

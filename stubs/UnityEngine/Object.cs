@@ -57,11 +57,6 @@ namespace UnityEngine
             return _id;
         }
 
-        public override string ToString()
-        {
-            return name;
-        }
-
         /// <summary>Carried out at the end of the frame, as in Unity.</summary>
         public static void Destroy(Object obj)
         {
@@ -191,6 +186,7 @@ namespace UnityEngine
             return null;
         }
 
+        /// <summary>Itself and every descendant; no object is ever inactive in the stand-in.</summary>
         public T[] GetComponentsInChildren<T>(bool includeInactive) where T : Component
         {
             var found = new List<T>();
