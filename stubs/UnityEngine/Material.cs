@@ -38,7 +38,6 @@ namespace UnityEngine
     {
         private readonly Dictionary<string, Color> _colors = new Dictionary<string, Color>();
         private readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
-        private readonly HashSet<string> _keywords = new HashSet<string>();
 
         public Material(Shader shader)
         {
@@ -72,9 +71,9 @@ namespace UnityEngine
             return _floats.TryGetValue(name, out float value) ? value : 0f;
         }
 
+        /// <summary>The stand-in enables no keyword, so there is nothing to turn off.</summary>
         public void DisableKeyword(string keyword)
         {
-            _keywords.Remove(keyword);
         }
     }
 

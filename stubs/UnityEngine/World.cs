@@ -61,8 +61,9 @@ namespace UnityEngine
 
         internal static IEnumerable<T> Components<T>() where T : Object
         {
-            // A snapshot, so objects added or destroyed during the walk do not break it.
-            return Objects.ToList().SelectMany(go => go.components.ToList()).OfType<T>().Where(c => c != null).ToList();
+            // Taken whole before the caller walks it, so objects added or destroyed meanwhile do not
+            // break the walk.
+            return Objects.SelectMany(go => go.components).OfType<T>().Where(c => c != null).ToList();
         }
 
         internal static void ScheduleDestroy(Object target, float at)
