@@ -1569,9 +1569,11 @@ internal sealed class FrogPet : MonoBehaviour
             return;
         }
 
+        // A downed owner counts as grieving here, though _state is left as it was (see Update).
+        var state = IsOwnerDown() ? State.Grieving : _state;
         var moving = _moving;
         var speed = 1f;
-        if (_state == State.Distract)
+        if (state == State.Distract)
         {
             moving = true;
             speed = 1.35f;
@@ -1607,17 +1609,17 @@ internal sealed class FrogPet : MonoBehaviour
         _visual.localScale = new Vector3(stretch, squash, stretch);
         _visual.localPosition = new Vector3(0f, hop, 0f);
 
-        var lean = _state == State.Carry ? 7f : 0f;
-        if (_state == State.Distract)
+        var lean = state == State.Carry ? 7f : 0f;
+        if (state == State.Distract)
         {
             lean = -6f;
         }
-        if (_state == State.Grieving)
+        if (state == State.Grieving)
         {
             lean = 0f;
         }
-        _visual.localRotation = Quaternion.Slerp(_visual.localRotation, Quaternion.Euler(lean, 0f, _state == State.Grieving ? 13f : 0f), dt * 4f);
-        if (_state == State.Grieving)
+        _visual.localRotation = Quaternion.Slerp(_visual.localRotation, Quaternion.Euler(lean, 0f, state == State.Grieving ? 13f : 0f), dt * 4f);
+        if (state == State.Grieving)
         {
             // The grieving frog sits 0.04 m lower, and this overrides the hop offset set above.
             _visual.localPosition = new Vector3(0f, -0.04f, 0f);
@@ -1820,7 +1822,9 @@ internal sealed class FrogPet : MonoBehaviour
         get
         {
             string core;
-            switch (_state)
+            // A downed owner counts as grieving here, though _state is left as it was (see Update).
+            var state = IsOwnerDown() ? State.Grieving : _state;
+            switch (state)
             {
                 case State.Fetch:
                     core = "Бежит за предметом";
@@ -1850,7 +1854,7 @@ internal sealed class FrogPet : MonoBehaviour
             }
             // A seen monster name is added to every status except Distract, whose line already
             // names it.
-            if (!string.IsNullOrEmpty(_seenEnemyName) && _state != State.Distract)
+            if (!string.IsNullOrEmpty(_seenEnemyName) && state != State.Distract)
             {
                 core += $" · видит: {_seenEnemyName}";
             }

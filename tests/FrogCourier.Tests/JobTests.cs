@@ -283,6 +283,13 @@ namespace FrogCourier.Tests
 
             game.Run(8f);
             Assert.True(Flat(game.Frog.transform.position, game.Level.Player.transform.position) <= 2.2f);
+            Assert.Equal("Сидит у тела хозяина...", game.Status);
+            Transform visual = game.Frog.GetComponentsInChildren<Transform>(true).Single(t => t.name == "Visual");
+            Assert.Equal(-0.04f, visual.localPosition.y, 3);
+
+            game.Level.Player.playerHealth.health = 100;
+            game.Run(0.5f);
+            Assert.Contains(game.Status, new[] { "Следует за тобой", "Гуляет рядом" });
         }
 
         [Fact]
