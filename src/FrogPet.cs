@@ -629,6 +629,15 @@ internal sealed class FrogPet : MonoBehaviour
         return PlayerInfo.IsDown(Owner);
     }
 
+    /// <summary>
+    /// The state that the HUD and the pose show: a downed owner counts as grieving, though _state
+    /// is left as it was (see Update).
+    /// </summary>
+    private State ShownState
+    {
+        get { return IsOwnerDown() ? State.Grieving : _state; }
+    }
+
     // --------------------------------------------------------- distraction
 
     private bool TryStartDistraction()
@@ -1569,8 +1578,7 @@ internal sealed class FrogPet : MonoBehaviour
             return;
         }
 
-        // A downed owner counts as grieving here, though _state is left as it was (see Update).
-        var state = IsOwnerDown() ? State.Grieving : _state;
+        var state = ShownState;
         var moving = _moving;
         var speed = 1f;
         if (state == State.Distract)
@@ -1822,8 +1830,7 @@ internal sealed class FrogPet : MonoBehaviour
         get
         {
             string core;
-            // A downed owner counts as grieving here, though _state is left as it was (see Update).
-            var state = IsOwnerDown() ? State.Grieving : _state;
+            var state = ShownState;
             switch (state)
             {
                 case State.Fetch:
