@@ -36,9 +36,6 @@ namespace UnityEngine
 
     public sealed class Material : Object
     {
-        private readonly Dictionary<string, Color> _colors = new Dictionary<string, Color>();
-        private readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
-
         public Material(Shader shader)
         {
             this.shader = shader;
@@ -51,24 +48,14 @@ namespace UnityEngine
             return shader != null && System.Array.IndexOf(shader.properties, name) >= 0;
         }
 
+        /// <summary>Nothing in the stand-in host reads the value back, so it is not kept.</summary>
         public void SetColor(string name, Color value)
         {
-            _colors[name] = value;
         }
 
-        public Color GetColor(string name)
-        {
-            return _colors.TryGetValue(name, out Color value) ? value : default;
-        }
-
+        /// <summary>Nothing in the stand-in host reads the value back, so it is not kept.</summary>
         public void SetFloat(string name, float value)
         {
-            _floats[name] = value;
-        }
-
-        public float GetFloat(string name)
-        {
-            return _floats.TryGetValue(name, out float value) ? value : 0f;
         }
 
         /// <summary>The stand-in enables no keyword, so there is nothing to turn off.</summary>
@@ -83,26 +70,16 @@ namespace UnityEngine
 
     public sealed class Texture2D : Texture
     {
-        private readonly int _width;
-        private readonly Color[] _pixels;
-
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
-            _width = width;
-            _pixels = new Color[width * height];
         }
 
+        /// <summary>Nothing in the stand-in host reads a pixel back, so it is not kept.</summary>
         public void SetPixel(int x, int y, Color color)
         {
-            _pixels[y * _width + x] = color;
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            return _pixels[y * _width + x];
-        }
-
-        /// <summary>Unity uploads the pixels here; the stand-in has no GPU, so they stay as set.</summary>
+        /// <summary>Unity uploads the pixels here; the stand-in has no GPU.</summary>
         public void Apply()
         {
         }
