@@ -8,8 +8,8 @@ namespace FrogCourier.Example
 {
     /// <summary>
     /// Plays the host: builds the level, loads the plugin, runs frames at 60 per second, presses R
-    /// while aimed at the valuable and later at the plain item, and prints the HUD as it changes.
-    /// The plugin prints its own log lines.
+    /// while aimed at the valuable and later at the plain item, and prints the HUD as it changes,
+    /// where each item ended and what each frog played. The plugin prints its own log lines.
     /// </summary>
     public static class Program
     {
@@ -30,6 +30,7 @@ namespace FrogCourier.Example
 
             Report("Vase", level.Valuable, level);
             Report("Flashlight", level.Item, level);
+            ReportSounds();
         }
 
         private static void Command(ExampleLevel level, PhysGrabObject target)
@@ -68,6 +69,22 @@ namespace FrogCourier.Example
             float toOwner = Vector3.Distance(new Vector3(at.x, 0f, at.z), new Vector3(owner.x, 0f, owner.z));
             string value = item.valuableObject != null ? FormattableString.Invariant($", value ${item.valuableObject.dollarValueCurrent:F0}") : string.Empty;
             Console.WriteLine(FormattableString.Invariant($"[host] {label} ended at {at}: {toArea:F1} m from the extraction area, {toOwner:F1} m from the player{value}"));
+        }
+
+        /// <summary>What each frog's audio source played: each clip, how often, its length and loudest sample.</summary>
+        private static void ReportSounds()
+        {
+            foreach (AudioSource source in UnityEngine.Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None))
+            {
+                IEnumerable<string> clips = source.playedClips.GroupBy(clip => clip).Select(played =>
+                {
+                    AudioClip clip = played.Key;
+                    var data = new float[clip.samples];
+                    clip.GetData(data, 0);
+                    return FormattableString.Invariant($"{clip.name} x{played.Count()} ({(float)clip.samples / clip.frequency:F2} s, peak {data.Max(Math.Abs):F2})");
+                });
+                Console.WriteLine($"[host] {source.name} played {string.Join(", ", clips)}");
+            }
         }
     }
 }
