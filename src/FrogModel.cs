@@ -546,11 +546,11 @@ namespace FrogCourier
             for (var v = 0; v < segV; v++)
             {
                 var v2 = (v + 1) % segV;
-                tris.Add(si); tris.Add(v2); tris.Add(v);
+                tris.Add(si); tris.Add(v); tris.Add(v2);
                 // last = segU·segV is the first index of the final ring, u = segU. The two caps
                 // list their rings in opposite orders because they face opposite ways.
                 var last = segU * segV;
-                tris.Add(di); tris.Add(last + v); tris.Add(last + v2);
+                tris.Add(di); tris.Add(last + v2); tris.Add(last + v);
             }
 
             var mesh = new Mesh { name = "FrogSweep" };
@@ -609,11 +609,11 @@ namespace FrogCourier
                 tris.Add(backRing + i);
 
                 tris.Add(backRing + i);
-                tris.Add(frontRing + i);
-                tris.Add(backRing + next);
                 tris.Add(backRing + next);
                 tris.Add(frontRing + i);
+                tris.Add(backRing + next);
                 tris.Add(frontRing + next);
+                tris.Add(frontRing + i);
             }
 
             var mesh = new Mesh { name = "FrogStar" };
