@@ -297,6 +297,12 @@ namespace FrogCourier
                 }
 
                 var uMesh = new Mesh { name = nodeName + "_" + pi };
+                // The default 16-bit indices reach only 65535 vertices; the format must be set
+                // before the vertices.
+                if (positions.Length > 65535)
+                {
+                    uMesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
+                }
                 uMesh.SetVertices(new List<Vector3>(positions));
                 if (normals != null)
                 {

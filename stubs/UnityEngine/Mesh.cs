@@ -31,6 +31,8 @@ namespace UnityEngine
 
         public Bounds bounds { get; private set; }
 
+        public IndexFormat indexFormat { get; set; }
+
         public void SetVertices(List<Vector3> inVertices)
         {
             _vertices = inVertices.ToArray();
@@ -201,5 +203,11 @@ namespace UnityEngine.Rendering
     {
         Off,
         On
+    }
+
+    public enum IndexFormat
+    {
+        UInt16,
+        UInt32
     }
 }
