@@ -36,6 +36,9 @@ namespace FrogCourier
             {
                 _instance = null;
             }
+            // The panels are kept from unloading with the scene, so they go with the HUD.
+            Destroy(_panel);
+            Destroy(_messagePanel);
         }
 
         /// <summary>
