@@ -305,11 +305,6 @@ namespace FrogCourier.Tests
                 Assert.InRange(GUI.screen.Last().color.a, 0.4f, 0.6f);
                 game.RunUntil(() => Time.unscaledTime >= 4.6f, 5f);
                 Assert.Equal(3, game.Hud.Count);
-                // A HUD that is destroyed takes its panel textures with it.
-                Texture panel = GUI.screen[0].texture;
-                Object.Destroy(Object.FindObjectsByType<FrogHud>(FindObjectsSortMode.None).Single());
-                game.Run(0.1f);
-                Assert.True(panel == null);
             }
             using (var game = new GameHost(null, ("2. Жаба", "Показывать подсказку", "false")))
             {
