@@ -430,7 +430,7 @@ internal sealed class FrogPet : MonoBehaviour
 
         // The pickup needs both a flat distance under 2.8 m and a height gap under 3.2 m, so an
         // item on a floor directly above or below is not grabbed through it.
-        var target = (Vector3)_target.transform.position;
+        var target = _target.transform.position;
         var distance = FlatDistance(transform.position, target);
         var heightGap = Mathf.Abs(target.y - transform.position.y);
         if (distance < 2.8f && heightGap < 3.2f)
@@ -459,7 +459,7 @@ internal sealed class FrogPet : MonoBehaviour
             return false;
         }
         var from = transform.position + Vector3.up * 0.5f;
-        var to = (Vector3)_target.transform.position + Vector3.up * 0.2f;
+        var to = _target.transform.position + Vector3.up * 0.2f;
         // Only a hit on some other collider counts as blocked. A hit on the target's own collider,
         // or no hit at all, means it is visible.
         if (Physics.Linecast(from, to, out var hit, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore))
@@ -560,8 +560,7 @@ internal sealed class FrogPet : MonoBehaviour
         }
 
         // Keep a set distance from the monster on the frog's side.
-        var monsterPos = (Vector3)enemyPos;
-        var awayDir = transform.position - monsterPos;
+        var awayDir = transform.position - enemyPos;
         awayDir.y = 0f;
         // When the frog sits on the monster's position there is no usable away direction, so it
         // uses the direction behind the owner instead.
@@ -570,7 +569,7 @@ internal sealed class FrogPet : MonoBehaviour
             awayDir = -Owner.playerTransform.forward;
         }
         // The frog keeps at least 2.5 m from the monster whatever the config says.
-        var spot = monsterPos + awayDir.normalized * Mathf.Max(2.5f, FrogConfig.DistractEnemyDistance.Value);
+        var spot = enemyPos + awayDir.normalized * Mathf.Max(2.5f, FrogConfig.DistractEnemyDistance.Value);
 
         MoveTowards(spot, FrogConfig.FrogSpeed.Value * 1.1f, 1.4f);
 
