@@ -976,10 +976,10 @@ internal sealed class FrogPet : MonoBehaviour
 
     private void RollMishap()
     {
-        var target = _carried != null ? Valuables.Of(_carried) : null;
+        var valuable = _carried != null ? Valuables.Of(_carried) : null;
         // The item value is scaled against 600 and capped at 1. For example, a value of 300 gives
         // 0.5, so breakChance = base + 0.5 × scale, clamped to BreakChanceMax.
-        var value = Mathf.Clamp01(Valuables.Value(target) / 600f);
+        var value = Mathf.Clamp01(Valuables.Value(valuable) / 600f);
         var breakChance = Mathf.Clamp(FrogConfig.BreakChanceBase.Value + value * FrogConfig.BreakChanceValueScale.Value, 0f, FrogConfig.BreakChanceMax.Value);
         var dropChance = Mathf.Clamp01(FrogConfig.DropChance.Value);
 
@@ -1076,8 +1076,8 @@ internal sealed class FrogPet : MonoBehaviour
         // The value and impact detector are read while the item is still held, and the loss is
         // worked out before release. For example, a value of 500 with a ratio of 0.3 gives a loss
         // of 150.
-        var value = Valuables.Of(pgo);
-        var currentValue = Valuables.Value(value);
+        var valuable = Valuables.Of(pgo);
+        var currentValue = Valuables.Value(valuable);
         var lossRatio = UnityEngine.Random.Range(FrogConfig.BreakValueLossMin.Value, FrogConfig.BreakValueLossMax.Value);
         var loss = Mathf.Round(currentValue * lossRatio);
         var impact = pgo.GetComponent<PhysGrabObjectImpactDetector>();
@@ -1096,9 +1096,9 @@ internal sealed class FrogPet : MonoBehaviour
                 // the stored value is lowered.
                 Valuables.Break(impact, loss, splatPos);
             }
-            else if (value != null)
+            else if (valuable != null)
             {
-                Valuables.SetValue(value, currentValue - loss);
+                Valuables.SetValue(valuable, currentValue - loss);
             }
         }
         catch (Exception e)
