@@ -79,8 +79,8 @@ namespace FrogCourier
             var json = Encoding.UTF8.GetString(data, jsonOffset, jsonLength).TrimEnd('\0', ' ');
             var binOffset = jsonOffset + jsonLength;
             var binLength = BitConverter.ToInt32(data, binOffset);
-            var bin = binOffset + 8;
-            if (binLength <= 0 || bin + binLength > data.Length)
+            var binStart = binOffset + 8;
+            if (binLength <= 0 || binStart + binLength > data.Length)
             {
                 return null;
             }
@@ -105,12 +105,6 @@ namespace FrogCourier
             var model = new GameObject("Model").transform;
             model.SetParent(visual, false);
 
-            var matCache = new Dictionary<int, Material>();
-            // The Y range starts inverted. If no vertex is ever read it stays that way, and the
-            // build returns null.
-            float minY = float.MaxValue;
-            float maxY = float.MinValue;
-
             var ctx = new BuildContext
             {
                 Nodes = nodes,
@@ -119,12 +113,14 @@ namespace FrogCourier
                 Accessors = accessors,
                 BufferViews = bufferViews,
                 Bin = data,
-                BinStart = bin,
+                BinStart = binStart,
                 Model = model,
-                MaterialCache = matCache,
+                MaterialCache = new Dictionary<int, Material>(),
                 Accent = accent,
-                MinY = minY,
-                MaxY = maxY
+                // The Y range starts inverted. If no vertex is ever read it stays that way, and
+                // the build returns null.
+                MinY = float.MaxValue,
+                MaxY = float.MinValue
             };
 
             // Only the first scene's root nodes are walked. Without scenes, every node is treated
