@@ -670,13 +670,13 @@ namespace FrogCourier
             verts.Add(new Vector3(bend, height, 0f));
             // rings·segments is the first index of the top ring, r = rings. The base ring is
             // indices 0 to segments-1, closed by the fan below.
-            var baseRingStart = rings * segments;
+            var topRingStart = rings * segments;
             for (var i = 0; i < segments; i++)
             {
                 var next = (i + 1) % segments;
-                tris.Add(baseRingStart + i);
+                tris.Add(topRingStart + i);
                 tris.Add(apex);
-                tris.Add(baseRingStart + next);
+                tris.Add(topRingStart + next);
             }
             var bottom = verts.Count;
             verts.Add(Vector3.zero);
