@@ -538,19 +538,19 @@ namespace FrogCourier
             }
 
             // Caps. The corners are points, so each folds to one vertex.
-            var seg = new Vector3(-halfWidth, baseY + cornerLift, baseZ);
-            var dex = new Vector3(halfWidth, baseY + cornerLift, baseZ);
-            var si = verts.Count; verts.Add(seg);
-            var di = verts.Count; verts.Add(dex);
+            var leftCorner = new Vector3(-halfWidth, baseY + cornerLift, baseZ);
+            var rightCorner = new Vector3(halfWidth, baseY + cornerLift, baseZ);
+            var leftIndex = verts.Count; verts.Add(leftCorner);
+            var rightIndex = verts.Count; verts.Add(rightCorner);
 
             for (var v = 0; v < segV; v++)
             {
                 var v2 = (v + 1) % segV;
-                tris.Add(si); tris.Add(v); tris.Add(v2);
+                tris.Add(leftIndex); tris.Add(v); tris.Add(v2);
                 // last = segU·segV is the first index of the final ring, u = segU. The two caps
                 // list their rings in opposite orders because they face opposite ways.
                 var last = segU * segV;
-                tris.Add(di); tris.Add(last + v2); tris.Add(last + v);
+                tris.Add(rightIndex); tris.Add(last + v2); tris.Add(last + v);
             }
 
             var mesh = new Mesh { name = "FrogSweep" };
