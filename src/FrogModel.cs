@@ -508,12 +508,11 @@ namespace FrogCourier
                 // Track tangent, horizontal normal, and the two axes of
                 // the tube's own circle. Outward is away from the curve.
                 var tangent = new Vector3(2f * halfWidth, dty, dtz).normalized;
-                var horiz = new Vector3(0f, 1f, 0f);
                 // While the tangent stays near x, crossing with world up gives nv roughly along z
                 // and nd roughly along y. So rv sets the ring's forward extent and rd its vertical
                 // extent (lips: 0.042 by 0.050). halfWidth must be non-zero, since it alone keeps
                 // the tangent off vertical.
-                var nv = Vector3.Cross(tangent, horiz).normalized;
+                var nv = Vector3.Cross(tangent, Vector3.up).normalized;
                 var nd = Vector3.Cross(nv, tangent).normalized;
 
                 for (var v = 0; v < segV; v++)
