@@ -569,14 +569,14 @@ namespace FrogCourier
             const float outer = 0.16f, inner = 0.07f, depth = 0.06f;
             const float backScale = 0.86f;
 
-            var sx = new List<Vector3>();
+            var starPoints = new List<Vector3>();
             for (var i = 0; i < points * 2; i++)
             {
                 // Ten vertices sit 36° apart, alternating outer (0.16) and inner (0.07) radii. The
                 // +90° start puts the first outer tip straight up along +y.
                 var a = Mathf.PI * 2f * i / (points * 2) + Mathf.PI / 2f;
                 var r = i % 2 == 0 ? outer : inner;
-                sx.Add(new Vector3(Mathf.Cos(a) * r, Mathf.Sin(a) * r, 0f));
+                starPoints.Add(new Vector3(Mathf.Cos(a) * r, Mathf.Sin(a) * r, 0f));
             }
 
             var verts = new List<Vector3>();
@@ -587,18 +587,18 @@ namespace FrogCourier
             var frontCenter = verts.Count;
             verts.Add(new Vector3(0f, 0f, depth * 0.5f));
             var frontRing = verts.Count;
-            for (var i = 0; i < sx.Count; i++)
-                verts.Add(sx[i] + new Vector3(0f, 0f, depth * 0.5f));
+            for (var i = 0; i < starPoints.Count; i++)
+                verts.Add(starPoints[i] + new Vector3(0f, 0f, depth * 0.5f));
 
             var backCenter = verts.Count;
             verts.Add(new Vector3(0f, 0f, -depth * 0.5f));
             var backRing = verts.Count;
-            for (var i = 0; i < sx.Count; i++)
-                verts.Add(sx[i] * backScale + new Vector3(0f, 0f, -depth * 0.5f));
+            for (var i = 0; i < starPoints.Count; i++)
+                verts.Add(starPoints[i] * backScale + new Vector3(0f, 0f, -depth * 0.5f));
 
-            for (var i = 0; i < sx.Count; i++)
+            for (var i = 0; i < starPoints.Count; i++)
             {
-                var next = (i + 1) % sx.Count;
+                var next = (i + 1) % starPoints.Count;
                 tris.Add(frontCenter);
                 tris.Add(frontRing + i);
                 tris.Add(frontRing + next);
