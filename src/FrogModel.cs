@@ -356,17 +356,17 @@ namespace FrogCourier
                 var upward = Mathf.Clamp01(dir.y);
                 // At the crown (upward = 1), x shrinks to 0.82 and z to 0.92 of the sphere. Below
                 // the equator both stay at 1.
-                var widen = 1f - 0.18f * upward * upward;
-                var lift = 1f - 0.08f * upward * upward;
-                var p = new Vector3(dir.x * widen, dir.y, dir.z * lift);
+                var widthScale = 1f - 0.18f * upward * upward;
+                var depthScale = 1f - 0.08f * upward * upward;
+                var p = new Vector3(dir.x * widthScale, dir.y, dir.z * depthScale);
 
                 // Push a band around the mouth forward.
-                var along = Mathf.Exp(-Mathf.Pow((dir.y + 0.02f) / 0.28f, 2f)) *
+                var mouthBand = Mathf.Exp(-Mathf.Pow((dir.y + 0.02f) / 0.28f, 2f)) *
                     Mathf.Clamp01(dir.z) * 0.10f;
                 // The band peaks at dir.y = -0.02 and falls to 1/e 0.28 either side. The dir.z
                 // clamp keeps it to the front half, adding at most 0.10 before the final 0.44 z
                 // scale.
-                p.z += along;
+                p.z += mouthBand;
 
                 // Swell the mouth corners outward.
                 var sx = Mathf.Abs(dir.x) - 0.5f;
